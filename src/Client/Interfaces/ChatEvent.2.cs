@@ -1,0 +1,12 @@
+using Newtonsoft.Json.Linq;
+
+namespace QuaneLin.Client.Interfaces
+{
+	public interface ChatEvent
+	{
+		JObject data();
+	}
+	
+	public enum ChatEventType { BOT_ADDED, MEMBER_ADDED, MEMBER_REMOVED, OTHER};
+	
+}

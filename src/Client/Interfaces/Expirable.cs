@@ -1,0 +1,7 @@
+namespace QuaneLin.Client.Interfaces
+{
+	public interface Expirable
+	{
+		Reply expireNow();
+	}
+}
