@@ -4,9 +4,9 @@ using QuaneLin.Client.Interfaces;
 
 namespace QuaneLin.Client
 {
-    public class EventImpl : ChatEvent
+    public partial class EventImpl : ChatEvent
     {
-        private String type;
+        private String eventType;
         private String content;
         private String roomid;
         private String senderid;
@@ -22,7 +22,8 @@ namespace QuaneLin.Client
             try
             {
                 JObject js = JObject.Parse(content);
-                this.type = (js["type"]).ToString();
+                _data = js;
+                this.eventType = (js["type"]).ToString();
                 this.roomid = (js["roomId"]).ToString();
 
                 if ((js["senderObj"]) != null)
@@ -66,7 +67,7 @@ namespace QuaneLin.Client
 
         public String getType()
         {
-            return type;
+            return eventType;
         }
     }
 }

@@ -47,6 +47,10 @@ namespace QuaneLin.Client.Demo
 
         public static void Main(String[] args)
         {
+            TorvenorAPIImpl.fromFile("config.json")
+                .setEmail(bot)
+                .setPassword(password)
+                .startReceivingEvents(new CollectingDataDemo());
         }
     }
 }

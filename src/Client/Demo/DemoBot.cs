@@ -1,7 +1,6 @@
 using System;
 
 using QuaneLin.Client;
-using QuaneLin.Client.Core;
 using QuaneLin.Client.Interfaces;
 using QuaneLin.Client.Attributes;
 
@@ -9,7 +8,7 @@ namespace QuaneLin.Client.Demo
 {
 	public class DemoBot
 	{
-		public static void main (String[] args)
+		public static void Main(String[] args)
 		{
 			// Configuration is loaded from the data file before the endpoint and credentials are
 			// set on top of it.

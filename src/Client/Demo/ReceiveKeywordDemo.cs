@@ -2,7 +2,6 @@ using System;
 
 using QuaneLin.Client;
 using QuaneLin.Client.Interfaces;
-using QuaneLin.Client.Core;
 using QuaneLin.Client.Attributes;
 
 /* A simple demo to receive a message on keyword dispatch.
@@ -14,7 +13,7 @@ namespace QuaneLin.Client.Demo
 {
 	public class ReceiveKeywordDemo
 	{
-		public static void main(String[] args){
+		public static void Main(String[] args){
 			// startReceivingEvents dispatches to methods of the given object that carry OnKeyword.
 			TorvenorAPIImpl.fromFile("config.json")
 				.setEmail (bot)

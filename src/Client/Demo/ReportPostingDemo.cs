@@ -32,7 +32,7 @@ namespace QuaneLin.Client.Demo
 		/// Quantities stay strings here; the summary total of 600 is written by hand as 400 plus
 		/// 200 and is not computed.
 		/// </summary>
-		public static void main(String[] args){
+		public static void Main(String[] args){
 			String[] headers = {"Item", "Color", "Quantity"};
 			String[] row1 = {"Item1", "Red", "400"};
 			String[] row2 = {"Item2", "Green", "200"};

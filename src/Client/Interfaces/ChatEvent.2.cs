@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 
 namespace QuaneLin.Client.Interfaces
 {
-	public interface ChatEvent
+	public partial interface ChatEvent
 	{
 		JObject data();
 	}

@@ -6,7 +6,7 @@ namespace QuaneLin.Client.Interfaces
     /// <summary>
     /// Chat event.
     /// </summary>
-    public interface ChatEvent
+    public partial interface ChatEvent
     {
         /// <summary>
         /// Read-only view of one stream event.

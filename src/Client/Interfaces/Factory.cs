@@ -5,12 +5,12 @@ namespace QuaneLin.Client.Interfaces
     /// </summary>
     public interface Factory
     {
-        InputChatletFactory input ();
-        LimitedInputChatletFactory limitedInput ();
-        SelectChatletFactory select ();
-        RadioButtonChatletFactory radio ();
+        Field label();
+        Field input();
+        Field select();
+        Field hidden();
 
-        FormChatletFactory form ();
-        TableChatletFactory table ();
+        Form formFromTemplate(string id);
+        Form form();
     }
 }

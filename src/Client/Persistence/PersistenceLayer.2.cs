@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 
 namespace QuaneLin.Client.Persistence
 {
-	public interface PersistenceLayer
+	public partial interface PersistenceLayer
 	{
 		JObject config();
 		JObject data();

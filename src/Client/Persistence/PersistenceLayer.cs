@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 
 namespace QuaneLin.Client.Persistence
 {
-    public interface PersistenceLayer
+    public partial interface PersistenceLayer
     {
         /// <summary>
         /// Scope selects the stored record; the layer only needs to read and write JObjects per
