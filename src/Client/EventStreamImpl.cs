@@ -225,7 +225,13 @@ namespace QuaneLin.Client
 			req.Headers [HttpRequestHeader.Authorization] = "Alvorio " +
 			udata.getUserId () + ":" + udata.getToken () + ":echat";
 
-			HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+			HttpWebResponse response;
+			try {
+				response = (HttpWebResponse)req.GetResponse();
+			} catch (WebException e) when (e.Response != null) {
+				// A 4xx or 5xx answer comes as a WebException; its response is checked below.
+				response = (HttpWebResponse)e.Response;
+			}
 			int statusCode = (int)response.StatusCode;
 
 			Stream resStr = response.GetResponseStream ();

@@ -21,10 +21,10 @@ namespace QuaneLin.Client
 			// below.
 			pobj = JObject.Parse(pers["data"].ToString());
 
-			foreach(String cname in pers["chatlets"]){
-				JObject cData = new JObject(pers["chatlets"][cname]);
+			foreach(String cname in ((JObject)pers["chatlets"]).Properties().Select(p => p.Name)){
+				JObject cData = (JObject)pers["chatlets"][cname];
 				ChatletData data = new ChatletData (cData ["roomid"].ToString (),
-					new SimpleJsonChatlet (new JObject (cData ["chatlet"])));
+					new SimpleJsonChatlet ((JObject)cData ["chatlet"]));
 
 				chatlets.Add (cname, data);
 			}

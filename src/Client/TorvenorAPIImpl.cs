@@ -25,6 +25,7 @@ namespace QuaneLin.Client
         private Factory factory;
         private Object workflow;
         private string endpoint;
+        private EventStream eventStream;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorvenorAPIImpl"/> class using the given filename as its data.
@@ -96,17 +97,17 @@ namespace QuaneLin.Client
         }
 
         /// <summary>
-        /// Blocks inside es.run until the stream ends or throws. Exceptions are only printed, so a
+        /// Blocks inside eventStream.run until the stream ends or throws. Exceptions are only printed, so a
         /// failed connection still returns this.
         /// </summary>
         public override TorvenorAPI startReceivingEvents(Object wf)
         {
             this.workflow = wf;
-            EventStream es = new EventStreamImpl();
-            es.setCallback(this);
+            eventStream = new EventStreamImpl();
+            eventStream.setCallback(this);
             try
             {
-                es.run(userData(), endpoint);
+                eventStream.run(userData(), endpoint);
             }
             catch(Exception e) {
                 Console.WriteLine(e.Message);
@@ -115,11 +116,11 @@ namespace QuaneLin.Client
         }
 
         /// <summary>
-        /// Returns without stopping anything; the stream started in startReceivingEvents keeps
-        /// running.
+        /// Stops the stream started in startReceivingEvents once its current fetch ends.
         /// </summary>
         public override TorvenorAPI stopReceivingEvents()
         {
+            eventStream?.stop();
             return this;
         }
 
@@ -342,7 +343,7 @@ namespace QuaneLin.Client
                     f = udata.getFlowletForRoom(roomid);
                 }
                 if (f != null) {
-                    wf = new FlowletImpl(f, new JObject(udata.getFlowletData(f)));
+                    wf = new FlowletImpl(f, JObject.Parse(udata.getFlowletData(f)));
                 }
             }
                 
@@ -503,6 +504,7 @@ namespace QuaneLin.Client
             foreach (FlowletImpl.ChatletData cd in store) {
                 perform(context().byId(cd.room).post(cd.c));
             }
+            ((FlowletImpl) w).markRefresh();
 
 
             JObject js = ((FlowletImpl) w).data();

@@ -261,12 +261,15 @@ namespace QuaneLin.Client.Persistence
                         Console.WriteLine(f.Message);
                     }
                 }
+                else
+                {
+                    // When there is no stored timestamp, this one is stored.
+                    config.Add(KEY_LAST_MSG_TIMESTAMP, lastMsgTimestamp);
+                    _data.updateConfig(config);
+                }
             }
             catch (Exception e)
             {
-                // When there is no stored timestamp, nothing is set here.
-                config.Add(KEY_LAST_MSG_TIMESTAMP, lastMsgTimestamp);
-                _data.updateConfig(config);
                 Console.WriteLine(e.Message);
             }
         }
@@ -334,7 +337,7 @@ namespace QuaneLin.Client.Persistence
             // throws.
             foreach (string f in fields)
                 arr__.Add(f);
-            sectionObj["table"] = arr__;
+            ((JArray)sectionObj["table"]).Add(arr__);
             _data.updateData(data);
         }
 
@@ -398,10 +401,9 @@ namespace QuaneLin.Client.Persistence
             JObject data = this.data();
             if (data[section] == null)
                 data.Add(section, new JObject());
-            data[field] = val;
-            // The section is replaced by an object holding only this field, and a null value is
+            // The field is set within its section, whose other fields stay; a null value is
             // stored as "".
-            data[section] = new JObject(new JProperty(field, val ?? ""));
+            data[section][field] = val ?? "";
             _data.updateData(data);
         }
 

@@ -285,7 +285,7 @@ namespace QuaneLin.Client.Workflow
 				.setPassword("YOUR_PASSWORD");
 
 			// send a first message
-			api.context().byId("YOUR_ROOM_ID").post(new TextChatlet("Hello.."));
+			api.perform(api.context().byId("YOUR_ROOM_ID").post(new TextChatlet("Hello..")));
 			api.startReceivingEvents(new NocBot());
 		}
 
