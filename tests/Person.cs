@@ -26,6 +26,12 @@ namespace QuaneLin.Tests
 		private List<JObject> received = new List<JObject> ();
 		private EventStream stream;
 
+		static Person ()
+		{
+			// Every person and bot of the tests streams events in this one process.
+			System.Net.ServicePointManager.DefaultConnectionLimit = 100;
+		}
+
 		public Person (String name)
 		{
 			email = unique (name);
