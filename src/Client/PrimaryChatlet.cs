@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 namespace QuaneLin.Client
@@ -10,17 +9,13 @@ namespace QuaneLin.Client
 	/// A question with a reply screen. The reply screen is the one action of actions.actitem[0],
 	/// whose "formjson" lists the fields that a reply's values are read back by.
 	/// </summary>
-	public class PrimaryChatlet:Chatlet, Message
+	public class PrimaryChatlet:SimpleJsonChatlet
 	{
-		private String formid;
-		private JObject chatlet;
 		private JObject content;
-		private List<String> registerForReply = new List<String> ();
 
-		public PrimaryChatlet ()
+		public PrimaryChatlet () : base (JObject.Parse (
+				"{\"content\":{\"text\":\"\",\"html\":\"\"},\"xslt\":\"primary-2.7.2\",\"type\":\"primary\",\"actions\":{\"actitem\":[{}]}}"))
 		{
-			chatlet = JObject.Parse (
-				"{\"content\":{\"text\":\"\",\"html\":\"\"},\"xslt\":\"primary-2.7.2\",\"type\":\"primary\",\"actions\":{\"actitem\":[{}]}}");
 			content = (JObject)chatlet ["content"];
 		}
 
@@ -63,37 +58,6 @@ namespace QuaneLin.Client
 			Factory f = new FactoryImpl ();
 			return setReplyScreen (f.form ().addField (f.hidden ().name (field).value (value).label (label)))
 				.setReplyLabel (label);
-		}
-
-		public Chatlet alias (String type)
-		{
-			registerForReply.Add (type);
-			return this;
-		}
-
-		public String[] getAlias ()
-		{
-			return registerForReply.ToArray ();
-		}
-
-		public Reply createReply ()
-		{
-			return new ReplyImpl (formid);
-		}
-
-		public String raw ()
-		{
-			return chatlet.ToString ();
-		}
-
-		public void setFormId (String formid)
-		{
-			this.formid = formid;
-		}
-
-		public String getFormId ()
-		{
-			return formid;
 		}
 	}
 }

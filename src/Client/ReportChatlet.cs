@@ -1,19 +1,16 @@
 using System;
-using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 namespace QuaneLin.Client
 {
-	using QuaneLin.Client.Interfaces;
-
 	/// <summary>
 	/// A table with a title, its headers, its rows and summary items keyed by id.
 	/// </summary>
-	public class ReportChatlet:Chatlet, Message
+	public class ReportChatlet:SimpleJsonChatlet
 	{
-		private String formid;
-		private JObject chatlet = JObject.Parse ("{\"type\":\"report\",\"title\":\"\",\"headers\":[],\"rows\":[],\"summary\":{}}");
-		private List<String> registerForReply = new List<String> ();
+		public ReportChatlet () : base (JObject.Parse ("{\"type\":\"report\",\"title\":\"\",\"headers\":[],\"rows\":[],\"summary\":{}}"))
+		{
+		}
 
 		public ReportChatlet setTitle (String title)
 		{
@@ -37,37 +34,6 @@ namespace QuaneLin.Client
 		{
 			chatlet ["summary"] [id] = new JObject { { "label", label }, { "value", value } };
 			return this;
-		}
-
-		public Chatlet alias (String type)
-		{
-			registerForReply.Add (type);
-			return this;
-		}
-
-		public String[] getAlias ()
-		{
-			return registerForReply.ToArray ();
-		}
-
-		public Reply createReply ()
-		{
-			return new ReplyImpl (formid);
-		}
-
-		public String raw ()
-		{
-			return chatlet.ToString ();
-		}
-
-		public void setFormId (String formid)
-		{
-			this.formid = formid;
-		}
-
-		public String getFormId ()
-		{
-			return formid;
 		}
 	}
 }

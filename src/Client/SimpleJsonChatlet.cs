@@ -7,12 +7,13 @@ namespace QuaneLin.Client
 	using QuaneLin.Client.Interfaces;
 
 	/// <summary>
-	/// A chatlet held as its JSON; a copy of another chatlet keeps that one's aliases and form id.
+	/// A chatlet held as its JSON, which the chatlets built from a template extend; a copy of another
+	/// chatlet keeps that one's aliases and form id.
 	/// </summary>
 	public class SimpleJsonChatlet:Chatlet, Message
 	{
 		private String formid;
-		private JObject chatlet;
+		protected JObject chatlet;
 		private List<String> registerForReply = new List<String> ();
 
 		public SimpleJsonChatlet (JObject chatlet)
