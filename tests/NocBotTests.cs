@@ -45,15 +45,9 @@ namespace QuaneLin.Tests
 			tl.reply (ticket, tlRoom, "assignee", engineer.email);
 			engineer.reply (engineer.waitForForm (bot, tlRoom, html ("Assigned To: " + engineer.email)), tlRoom, "accepted", "1");
 
-			JObject current = engineer.waitFor (e => Person.from (e, bot) && (String)e ["type"] == "smartmessage"
-				&& location ("Submit your current location") (JObject.Parse ((String)e ["text"])));
-			engineer.reply (JObject.Parse ((String)current ["text"]), (String)current ["roomId"], "locname", "Office", "lat", "1", "lng", "2");
-			JObject client = engineer.waitFor (e => Person.from (e, bot) && (String)e ["type"] == "smartmessage"
-				&& location ("Submit once reach client location") (JObject.Parse ((String)e ["text"])));
-			engineer.reply (JObject.Parse ((String)client ["text"]), (String)client ["roomId"], "locname", "Client site");
-			JObject feedback = engineer.waitFor (e => Person.from (e, bot) && (String)e ["type"] == "smartmessage"
-				&& question ("Update status for Ticket:1") (JObject.Parse ((String)e ["text"])));
-			engineer.reply (JObject.Parse ((String)feedback ["text"]), (String)feedback ["roomId"], "status", "Issue Resolved", "remarks", "fixed");
+			engineer.replyToForm (bot, location ("Submit your current location"), "locname", "Office", "lat", "1", "lng", "2");
+			engineer.replyToForm (bot, location ("Submit once reach client location"), "locname", "Client site");
+			engineer.replyToForm (bot, question ("Update status for Ticket:1"), "status", "Issue Resolved", "remarks", "fixed");
 			noc.waitForForm (bot, nocRoom, html ("Status: Issue Resolved fixed"));
 
 			noc.post (nocRoom, "report");

@@ -130,13 +130,30 @@ namespace QuaneLin.Tests
 		}
 
 		/// <summary>
+		/// Waits for the event of a form that the bot posted in the room (in any room when roomId
+		/// is null).
+		/// </summary>
+		private JObject waitForFormEvent (String bot, String roomId, Func<JObject, bool> match)
+		{
+			return waitFor (e => from (e, bot) && (roomId == null || (String)e ["roomId"] == roomId)
+			                && (String)e ["type"] == "smartmessage" && match (JObject.Parse ((String)e ["text"])));
+		}
+
+		/// <summary>
 		/// Waits for a form that the bot posted in the room, and returns its JSON.
 		/// </summary>
 		public JObject waitForForm (String bot, String roomId, Func<JObject, bool> match)
 		{
-			JObject evt = waitFor (e => from (e, bot) && (String)e ["roomId"] == roomId
-			                       && (String)e ["type"] == "smartmessage" && match (JObject.Parse ((String)e ["text"])));
-			return JObject.Parse ((String)evt ["text"]);
+			return JObject.Parse ((String)waitForFormEvent (bot, roomId, match) ["text"]);
+		}
+
+		/// <summary>
+		/// Waits for a form that the bot posted in any room, and replies to it in that room.
+		/// </summary>
+		public void replyToForm (String bot, Func<JObject, bool> match, params String[] fieldsAndValues)
+		{
+			JObject evt = waitForFormEvent (bot, null, match);
+			reply (JObject.Parse ((String)evt ["text"]), (String)evt ["roomId"], fieldsAndValues);
 		}
 
 		public static bool from (JObject evt, String email)
