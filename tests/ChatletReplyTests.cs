@@ -53,6 +53,16 @@ namespace QuaneLin.Tests
 		}
 
 		[Fact]
+		public void editsToAChatletCopyAreInItsJson ()
+		{
+			BypassChatletCopy copy = new BypassChatletCopy (new PrimaryChatlet ().setQuestion ("Old"))
+				.setQuestion ("New").setQuestionHtml ("<b>New</b>");
+			JObject content = (JObject)JObject.Parse (copy.raw ()) ["content"];
+			Assert.Equal ("New", (String)content ["text"]);
+			Assert.Equal ("<b>New</b>", (String)content ["html"]);
+		}
+
+		[Fact]
 		public void roomInheritsParamsByTheirInheritanceType ()
 		{
 			Room from = new RoomImpl ("r1")

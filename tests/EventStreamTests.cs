@@ -59,7 +59,7 @@ namespace QuaneLin.Tests
 		/// <summary>
 		/// "flow" starts a flowlet whose chatlet uses the parameters "status" and "stage"; a reply
 		/// to that chatlet notes the flowlet's status, then changes a parameter the chatlet doesn't
-		/// use and one it does.
+		/// use and two it does, "status" already set.
 		/// </summary>
 		public class FlowBot
 		{
@@ -83,7 +83,7 @@ namespace QuaneLin.Tests
 				Flowlet f = api.context ().currentFlowlet ();
 				statusSeen = f.getParam ("status");
 				api.updateFlowlet (f.setParam ("note", "unused"));
-				api.updateFlowlet (f.setParam ("stage", "replied"));
+				api.updateFlowlet (f.setParam ("stage", "replied").setParam ("status", "open"));
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace QuaneLin.Tests
 			ann.post (room, "flow");
 			JObject form = ann.waitForForm (bot, room, f => (String)f ["status"] == "new");
 			ann.reply (form, room, "comment", "looks good");
-			ann.waitForForm (bot, room, f => (String)f ["stage"] == "replied");
+			ann.waitForForm (bot, room, f => (String)f ["stage"] == "replied" && (String)f ["status"] == "open");
 
 			Thread.Sleep (1000);
 			Assert.Equal ("new", flow.statusSeen);

@@ -40,5 +40,40 @@ namespace QuaneLin.Tests
 			again.write ("data", JObject.Parse ("{\"tickets\":{\"2\":\"closed\"}}"));
 			Assert.Equal ("closed", (String)again.data () ["tickets"] ["2"]);
 		}
+
+		[Fact]
+		public void failedSavesAreReported ()
+		{
+			MySQLPersistence wrongPassword = new MySQLPersistence (new SimpleConnectionFactory ("localhost", "quanelin_test", "quanelin", "wrong"), Person.unique ("mysql.bot"));
+			Assert.ThrowsAny<Exception> (() => wrongPassword.updateConfig (JObject.Parse ("{\"a\":1}")));
+			Assert.ThrowsAny<Exception> (() => wrongPassword.updateData (JObject.Parse ("{\"a\":1}")));
+		}
+
+		/// <summary>
+		/// Hands out a connection that is not open on its first call, as when the database is briefly down.
+		/// </summary>
+		private class DownAtFirst : ConnectionFactory
+		{
+			private SimpleConnectionFactory db = connect ();
+			private bool first = true;
+
+			public MySqlConnection getConnection ()
+			{
+				if (!first)
+					return db.getConnection ();
+				first = false;
+				return new MySqlConnection ();
+			}
+		}
+
+		[Fact]
+		public void tableIsCreatedAfterAFailedFirstTry ()
+		{
+			new MySqlCommand ("DROP TABLE IF EXISTS botdata", connect ().getConnection ()).ExecuteNonQuery ();
+			MySQLPersistence record = new MySQLPersistence (new DownAtFirst (), Person.unique ("mysql.bot"));
+			Assert.ThrowsAny<Exception> (() => record.updateConfig (JObject.Parse ("{\"a\":1}")));
+			record.updateConfig (JObject.Parse ("{\"a\":2}"));
+			Assert.Equal (2, (int)record.config () ["a"]);
+		}
 	}
 }

@@ -47,6 +47,8 @@ namespace QuaneLin.Tests
 
 			engineer.replyToForm (bot, location ("Submit your current location"), "locname", "Office", "lat", "1", "lng", "2");
 			engineer.replyToForm (bot, location ("Submit once reach client location"), "locname", "Client site");
+			engineer.replyToForm (bot, question ("Update status for Ticket:1"), "status", "Issue Pending Resolved", "remarks", "parts ordered");
+			noc.waitForForm (bot, nocRoom, html ("Status: Issue Pending Resolved parts ordered"));
 			engineer.replyToForm (bot, question ("Update status for Ticket:1"), "status", "Issue Resolved", "remarks", "fixed");
 			noc.waitForForm (bot, nocRoom, html ("Status: Issue Resolved fixed"));
 

@@ -21,7 +21,8 @@ namespace QuaneLin.Client {
 
         public BypassChatletCopy(Chatlet dummyOf) {
             chatlet = JObject.Parse(dummyOf.raw());
-            // Throws unless the source JSON has a "content" section.
+            formid = (String)chatlet["formid"];
+            // setQuestion and setQuestionHtml edit the "content" section of this copy's JSON.
             loadSections();
             // remove type attribute
             chatlet.Remove("type");
@@ -39,8 +40,6 @@ namespace QuaneLin.Client {
 
 
         public BypassChatletCopy setQuestion (String question) {
-            // Edits the parsed content copy only; raw() still returns the chatlet JSON without
-            // this change.
             content["text"] = question;
             return this;
         }
@@ -71,7 +70,7 @@ namespace QuaneLin.Client {
              return formid;
         }
         private void loadSections() {
-            content = JObject.Parse(chatlet["content"].ToString());
+            content = (JObject)chatlet["content"];
         }
     }
 

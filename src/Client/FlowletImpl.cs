@@ -142,9 +142,8 @@ namespace QuaneLin.Client
 		public Flowlet setParams (String[] param, String[] values)
 		{
 			for(int i = 0; i < param.Length ; i++){
-				// JObject.Add throws if the name already exists, and values must be at least as
-				// long as param.
-				pobj.Add (param [i], values [i]);
+				// values must be at least as long as param.
+				pobj [param [i]] = values [i];
 				updatedKeys.Add (param [i]);
 			}
 
@@ -153,8 +152,7 @@ namespace QuaneLin.Client
 
 		public Flowlet setParam (String name, String value)
 		{
-			// Throws if the parameter is already set.
-			pobj.Add (name, value);
+			pobj [name] = value;
 			updatedKeys.Add (name);
 			return this;
 		}

@@ -100,14 +100,13 @@ namespace QuaneLin.Client.Persistence
             {
                 if (!tableCreated)
                 {
-                    // The flag is set before the statement runs, so a failed create is not tried
-                    // again by this instance.
-                    tableCreated = true;
                     MySqlCommand cmd = confact.getConnection().CreateCommand(); // creates a command 
                     cmd.CommandText = TABLE_CREATE; // creates a statement with the said SQL
                     // The SQL is run as given; it is expected to be idempotent, such as CREATE
                     // TABLE IF NOT EXISTS.
                     cmd.ExecuteNonQuery(); // executes the command
+                    // Set only once the statement has run, so a failed create is tried again.
+                    tableCreated = true;
                 }
             }
             catch (Exception e)

@@ -122,9 +122,9 @@ namespace QuaneLin.Client.Persistence
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
-            // Any failure or a missing row yields an empty object, so callers cannot tell "no
-            // config" from a database error.
+            // A missing row yields an empty object; a database error is passed on.
             return new JObject();
         }
 
@@ -149,9 +149,9 @@ namespace QuaneLin.Client.Persistence
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
-            // Any failure or a missing row yields an empty object, so a caller cannot tell "no
-            // data" from a database error.
+            // A missing row yields an empty object; a database error is passed on.
             return new JObject();
         }
 
@@ -176,9 +176,9 @@ namespace QuaneLin.Client.Persistence
             }
             catch (Exception e)
             {
-                // Errors are printed and swallowed, so a failed save gives no signal to the
-                // caller.
+                // Errors are printed and passed on, so a failed save is not taken for a saved one.
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 
@@ -201,9 +201,9 @@ namespace QuaneLin.Client.Persistence
             }
             catch (Exception e)
             {
-                // Errors are printed and swallowed, so a failed save gives no signal to the
-                // caller.
+                // Errors are printed and passed on, so a failed save is not taken for a saved one.
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 

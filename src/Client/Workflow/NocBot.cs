@@ -41,6 +41,7 @@ namespace QuaneLin.Client.Workflow
 		public void onNewTicket(TorvenorAPI api) {
 
 			String ticketId = createTicket(api);
+			if(ticketId == null) return;
 			JObject ticketData = getTicketData(api, ticketId);
 
 			api.context().currentReply().extractFields(NEW_TICKET_PARAMS);
@@ -60,7 +61,7 @@ namespace QuaneLin.Client.Workflow
 		public void onTicketAssign(TorvenorAPI api) {
 			String ticketId = getTicketId(api);
 			JObject ticketData = getTicketData(api, ticketId);
-			ticketData.Add("assignee",api.context().currentReply().getField(ASSIGNEE));
+			ticketData["assignee"] = api.context().currentReply().getField(ASSIGNEE);
 			api.data().addField("ticketdata", ticketId, ticketData.ToString());
 
 			api.perform(api.context().byId(ticketData["tlroom"].ToString()).post(new PrimaryChatlet()
@@ -76,8 +77,8 @@ namespace QuaneLin.Client.Workflow
 			String ticketId = getTicketId(api);
 			JObject ticketData = getTicketData(api, ticketId);
 			String acceptorEmail = api.context().currentReply().senderEmail();
-			ticketData.Add("acceptor", api.context().currentReply().senderName());
-			ticketData.Add("acceptorEmail", acceptorEmail);
+			ticketData["acceptor"] = api.context().currentReply().senderName();
+			ticketData["acceptorEmail"] = acceptorEmail;
 			api.data().addField("ticketdata", ticketId, ticketData.ToString());
 			publishReport(api, ticketId);
 
@@ -93,7 +94,7 @@ namespace QuaneLin.Client.Workflow
 			String ticketId = getTicketId(api);
 			JObject ticketData = getTicketData(api, ticketId);
 			String acceptorEmail = api.context().currentReply().senderEmail();
-			ticketData.Add("curloc", api.context().currentReply().getField("locname"));
+			ticketData["curloc"] = api.context().currentReply().getField("locname");
 			api.data().addField("ticketdata", ticketId, ticketData.ToString());
 			publishReport(api, ticketId);
 
@@ -143,7 +144,7 @@ namespace QuaneLin.Client.Workflow
 			String ticketId = getTicketId(api);
 			JObject ticketData = getTicketData(api, ticketId);
 			String acceptorEmail = api.context().currentReply().senderEmail();
-			ticketData.Add("clientloc", api.context().currentReply().getField("locname"));
+			ticketData["clientloc"] = api.context().currentReply().getField("locname");
 			api.data().addField("ticketdata", ticketId, ticketData.ToString());
 			publishReport(api, ticketId);
 
@@ -161,7 +162,7 @@ namespace QuaneLin.Client.Workflow
 		public void onFeedback(TorvenorAPI api) {
 			String ticketId = getTicketId(api);
 			JObject ticketData = getTicketData(api, ticketId);
-			ticketData.Add("status", api.context().currentReply().getField("status")+" "+api.context().currentReply().getField("remarks"));
+			ticketData["status"] = api.context().currentReply().getField("status")+" "+api.context().currentReply().getField("remarks");
 			api.data().addField("ticketdata", ticketId, ticketData.ToString());
 			publishReport(api, ticketId);
 		}
