@@ -29,7 +29,7 @@ namespace QuaneLin.Tests
 			api.userData ().updateAlias ("form1", "persdet");
 			api.data ().addField ("tickets", "1", "open");
 
-			MySQLPersistence again = new MySQLPersistence (connect (), bot);
+			PersistenceLayer again = new MySQLPersistence (connect (), bot);
 			TorvenorRecord record = new TorvenorRecord (again);
 			Assert.Equal (bot, record.getEmail ());
 			Assert.Equal ("pw", record.getPassword ());

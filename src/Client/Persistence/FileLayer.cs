@@ -85,25 +85,6 @@ namespace QuaneLin.Client.Persistence
         }
 
         /// <summary>
-        /// Reads the part named by scope: "config" is the configuration part, any other the data part.
-        /// </summary>
-        public JObject read(string scope)
-        {
-            return scope == "config" ? config() : data();
-        }
-
-        /// <summary>
-        /// Writes the part named by scope, as read does.
-        /// </summary>
-        public void write(string scope, JObject js)
-        {
-            if (scope == "config")
-                updateConfig(js);
-            else
-                updateData(js);
-        }
-
-        /// <summary>
         /// Saves the current state of the records in the file storage.
         /// </summary>
         private void save()

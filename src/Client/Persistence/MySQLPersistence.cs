@@ -206,24 +206,5 @@ namespace QuaneLin.Client.Persistence
                 throw;
             }
         }
-
-        /// <summary>
-        /// Reads the part named by scope: "config" is the configuration part, any other the data part.
-        /// </summary>
-        public JObject read(string scope)
-        {
-            return scope == "config" ? config() : data();
-        }
-
-        /// <summary>
-        /// Writes the part named by scope, as read does.
-        /// </summary>
-        public void write(string scope, JObject js)
-        {
-            if (scope == "config")
-                updateConfig(js);
-            else
-                updateData(js);
-        }
     }
 }

@@ -9,8 +9,19 @@ namespace QuaneLin.Client.Persistence
         /// Scope selects the stored record; the layer only needs to read and write JObjects per
         /// scope.
         /// </summary>
-        JObject read (String scope);
+        /// <remarks>"config" is the configuration part, any other the data part.</remarks>
+        JObject read (String scope)
+        {
+            return scope == "config" ? config() : data();
+        }
 
-        void write (String scope, JObject js);
+        /// <remarks>Writes the part named by scope, as read does.</remarks>
+        void write (String scope, JObject js)
+        {
+            if (scope == "config")
+                updateConfig(js);
+            else
+                updateData(js);
+        }
     }
 }
