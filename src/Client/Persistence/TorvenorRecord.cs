@@ -110,10 +110,10 @@ namespace QuaneLin.Client.Persistence
                 return new string[] { };
             // Each element is turned into its string text, so numbers in the array come back as
             // digits.
-            string[] jj = new string[(a.ToArray()).Length];
-            for (int i = 0; i < jj.Length; i++)
-                jj[i] = a.ToArray().GetValue(i).ToString();
-            return jj;
+            string[] values = new string[(a.ToArray()).Length];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = a.ToArray().GetValue(i).ToString();
+            return values;
         }
 
         /// <summary>
@@ -206,13 +206,13 @@ namespace QuaneLin.Client.Persistence
                 config[KEY_ALIASES] = aliases;
             if (aliases[key] == null)
                 aliases.Add(key, new JArray());
-            JArray arrr = (JArray)aliases.GetValue(key);
+            JArray values = (JArray)aliases.GetValue(key);
             // A value already in the list ends the call without saving, so repeat registrations
             // add no duplicates.
-            for (int j = 0; j < arrr.ToArray().Length; j++)
-                if (arrr.ToArray().GetValue(j).ToString().Equals(value))
+            for (int j = 0; j < values.ToArray().Length; j++)
+                if (values.ToArray().GetValue(j).ToString().Equals(value))
                     return;
-            arrr.Add(value);
+            values.Add(value);
             // Puts the rebuilt section back, since it is a separate copy of the original.
             config[KEY_ALIASES] = aliases;
             _data.updateConfig(config);
@@ -243,14 +243,14 @@ namespace QuaneLin.Client.Persistence
                 if (config[KEY_LAST_MSG_TIMESTAMP] != null)
                 {
                     // If the stored value is not a whole number, the outer catch runs.
-                    long old__ = Convert.ToInt64(config.GetValue(KEY_LAST_MSG_TIMESTAMP).ToString()); // old message timestamp
+                    long oldTimestamp = Convert.ToInt64(config.GetValue(KEY_LAST_MSG_TIMESTAMP).ToString()); // old message timestamp
                     try
                     {
                         // A new value that is not a whole number is printed and ignored, leaving
                         // the stored value as it was.
-                        long new__ = Convert.ToInt64(lastMsgTimestamp); // new (latest) message timestamp
+                        long newTimestamp = Convert.ToInt64(lastMsgTimestamp); // new (latest) message timestamp
                         // Compared as numbers, not text, so "100" is greater than "99".
-                        if (new__ > old__)
+                        if (newTimestamp > oldTimestamp)
                         {
                             config[KEY_LAST_MSG_TIMESTAMP] = lastMsgTimestamp;
                             _data.updateConfig(config);
@@ -332,12 +332,12 @@ namespace QuaneLin.Client.Persistence
                 sectionObj = (JObject)data.GetValue(section);
             if (sectionObj["table"] == null)
                 sectionObj.Add("table", new JArray());
-            JArray arr__ = new JArray();
+            JArray row = new JArray();
             // The row's cells are stored as strings in the order given; a null fields array
             // throws.
             foreach (string f in fields)
-                arr__.Add(f);
-            ((JArray)sectionObj["table"]).Add(arr__);
+                row.Add(f);
+            ((JArray)sectionObj["table"]).Add(row);
             _data.updateData(data);
         }
 
@@ -371,11 +371,11 @@ namespace QuaneLin.Client.Persistence
             foreach (KeyValuePair<string, JToken> key in obj) // iterates through each alias
             {
                 // Each alias value must be a JSON array, or the cast throws.
-                JArray arr12 = (JArray)key.Value; // gets the mapping
-                for (int j = 0; j < arr12.ToArray().Length; j++)
+                JArray values = (JArray)key.Value; // gets the mapping
+                for (int j = 0; j < values.ToArray().Length; j++)
                 {
-                    Console.WriteLine(arr12[j].ToString());
-                    if (arr12[j].ToString().Equals(alias))
+                    Console.WriteLine(values[j].ToString());
+                    if (values[j].ToString().Equals(alias))
                     {
                         keys.Add(key.Key); // add to the callback list
                         // Each alias is added at most once, even when the value appears in its
@@ -422,9 +422,8 @@ namespace QuaneLin.Client.Persistence
             // Both the section and the field must exist; a missing section or field yields null.
             if (data[section] == null || data.GetValue(section)[field] == null)
                 return null;
-            object obj1212 = data.GetValue(section)[field];
             // Returns the field's string text, so a number comes back as its digits.
-            return obj1212.ToString();
+            return data.GetValue(section)[field].ToString();
         }
 
         /// <summary>
