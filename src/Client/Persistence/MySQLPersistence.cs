@@ -17,15 +17,15 @@ namespace QuaneLin.Client.Persistence
         /// </summary>
         private const string TABLE_NAME = "botdata"; // table name constant
         // constant select statement
-        private const string SEL_STMT_1 = @"SELECT config FROM botdata WHERE email=@email"; // select statement with parameter
-        private const string SEL_STMT_2 = "SELECT data FROM botdata WHERE email=@email"; // select statement with parameter
+        private const string SEL_CONFIG_STMT = @"SELECT config FROM botdata WHERE email=@email"; // select statement with parameter
+        private const string SEL_DATA_STMT = "SELECT data FROM botdata WHERE email=@email"; // select statement with parameter
         /// <summary>
         /// Creates the bot's row with "{}" in both columns, so later reads always parse as JSON
         /// objects.
         /// </summary>
         private const string CREATE_STMT = "INSERT INTO botdata (email, config, data) VALUES (@email,@config,@data)"; // insert statement with parameters
-        private const string UPDATE_STMT_1 = "UPDATE botdata SET config=@config WHERE email=@email"; // update statement with parameters
-        private const string UPDATE_STMT_2 = "UPDATE botdata SET data=@data WHERE email=@email"; // update statement with parameters
+        private const string UPDATE_CONFIG_STMT = "UPDATE botdata SET config=@config WHERE email=@email"; // update statement with parameters
+        private const string UPDATE_DATA_STMT = "UPDATE botdata SET data=@data WHERE email=@email"; // update statement with parameters
         /// <summary>
         /// The email is the primary key, so each bot has at most one row, and a second insert for
         /// the same email fails.
@@ -74,7 +74,7 @@ namespace QuaneLin.Client.Persistence
                 // missing table would throw.
                 tables.ensureTable(); // first ensures that table exists
                 MySqlCommand cmd = confact.getConnection().CreateCommand(); // then creates a statement
-                cmd.CommandText = SEL_STMT_1; // selects the email from the table
+                cmd.CommandText = SEL_CONFIG_STMT; // selects the email from the table
                 cmd.Parameters.AddWithValue("@email", botEmail);
                 bool exists;
                 // Only the presence of a row matters, so the reader is closed right after HasRows,
@@ -110,7 +110,7 @@ namespace QuaneLin.Client.Persistence
             {
                 ensureBot(); // ensure that bot record is there in DB
                 MySqlCommand cmd = confact.getConnection().CreateCommand(); // creates a statement
-                cmd.CommandText = SEL_STMT_1; // simply select the record containing its email
+                cmd.CommandText = SEL_CONFIG_STMT; // simply select the record containing its email
                 cmd.Parameters.AddWithValue("@email", botEmail);
                 using (MySqlDataReader rdr = cmd.ExecuteReader())
                 {
@@ -138,7 +138,7 @@ namespace QuaneLin.Client.Persistence
             {
                 ensureBot(); // ensure that bot record is there in DB
                 MySqlCommand cmd = confact.getConnection().CreateCommand(); // creates a statement
-                cmd.CommandText = SEL_STMT_2; // simply select the record containing its email
+                cmd.CommandText = SEL_DATA_STMT; // simply select the record containing its email
                 cmd.Parameters.AddWithValue("@email", botEmail);
                 using (MySqlDataReader rdr = cmd.ExecuteReader())
                 {
@@ -166,7 +166,7 @@ namespace QuaneLin.Client.Persistence
             {
                 ensureBot(); // ensures that record is there for the bot
                 MySqlCommand cmd = confact.getConnection().CreateCommand(); // creates a statement
-                cmd.CommandText = UPDATE_STMT_1; // updates the value in the record
+                cmd.CommandText = UPDATE_CONFIG_STMT; // updates the value in the record
                 // Stored as indented JSON text, which config() parses back without trouble.
                 cmd.Parameters.AddWithValue("@config", newConfig.ToString());
                 cmd.Parameters.AddWithValue("@email", botEmail);
@@ -193,7 +193,7 @@ namespace QuaneLin.Client.Persistence
             {
                 ensureBot(); // ensures that record is there for the bot
                 MySqlCommand cmd = confact.getConnection().CreateCommand(); // creates a statement
-                cmd.CommandText = UPDATE_STMT_2; // updates the value in the record
+                cmd.CommandText = UPDATE_DATA_STMT; // updates the value in the record
                 // Replaces the whole data column; callers pass the full object, not a change.
                 cmd.Parameters.AddWithValue("@data", newData.ToString());
                 cmd.Parameters.AddWithValue("@email", botEmail);
