@@ -144,7 +144,7 @@ namespace QuaneLin.Server
 			return GATEWAY_ROOMS_URL;
 		}
 
-		public string getGetwayMembersURL(){
+		public string getGatewayMembersURL(){
 			return GATEWAY_MEMBERS_URL;
 		}
 

@@ -30,7 +30,7 @@ namespace QuaneLin.Server
 			parameters.Add ("groupid", groupid);
 			parameters.Add ("emails", emails);
 			
-			string msg = executePostRequest(getURI(getConfig().getGetwayMembersURL()), parameters, email, password);
+			string msg = executePostRequest(getURI(getConfig().getGatewayMembersURL()), parameters, email, password);
 			return msg;
 		}
 	}
