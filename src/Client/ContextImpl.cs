@@ -86,9 +86,7 @@ namespace QuaneLin.Client {
                     }
                 }
             }
-            String[] str = new String[lst.Count];
-            str = lst.ToArray();
-            return str;
+            return lst.ToArray();
         }
 
         private Reply buildReply ()

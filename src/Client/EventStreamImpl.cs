@@ -152,7 +152,7 @@ namespace QuaneLin.Client
 					// resume point back.
 					if(msgTime > afterTimestamp){
 						//update
-						lastMsgTimestamp = Convert.ToInt64(resjson["date"].ToString());
+						lastMsgTimestamp = msgTime;
 						udata.updateLastMsgTimestamp (lastMsgTimestamp + "");
 						return true;
 					}
@@ -172,8 +172,7 @@ namespace QuaneLin.Client
 			try{
 				if (lineToWrite.StartsWith ("data:")) {
 					// Strips the five-character "data:" prefix of a server-sent event line.
-					JObject data = JObject.Parse (lineToWrite.Substring (5));
-					return data;
+					return JObject.Parse (lineToWrite.Substring (5));
 				} else {
 					return JObject.Parse (lineToWrite);
 				}
@@ -218,7 +217,6 @@ namespace QuaneLin.Client
 
 			String endpoint = getEndpoint (ep);
 			//tried httpclient but unable to retrieve stream
-			var client = new HttpClient();
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create (endpoint);
 			req.Method = "GET";
 			req.Accept = "application/vnd.alvorio.privatechat-v1+json";
@@ -298,7 +296,7 @@ namespace QuaneLin.Client
 				try {
 					// Quadratic delay of retries squared times 100 plus 1 ms: 1, 101, 401, 901 ms
 					// for attempts 0 to 3.
-					Thread.Sleep(Convert.ToInt32(retries * retries * 100 + 1));
+					Thread.Sleep(retries * retries * 100 + 1);
 				}
 				catch (ThreadInterruptedException e) {
 					Console.WriteLine(e.Message);

@@ -45,10 +45,10 @@ namespace QuaneLin.Client
 			foreach (var keyValue in chatlets) {
 				var name = keyValue.Key;
 				JObject cnode = new JObject ();
-				chatlets_root.Add (name.ToString (), cnode);
-				cnode.Add ("roomid", chatlets [name.ToString ()].room);
+				chatlets_root.Add (name, cnode);
+				cnode.Add ("roomid", chatlets [name].room);
 				cnode.Add ("chatlet", JObject.Parse (
-					chatlets [name.ToString ()].c.raw ()));
+					chatlets [name].c.raw ()));
 			}
 
 			return root;

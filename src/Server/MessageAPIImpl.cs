@@ -19,8 +19,7 @@ namespace QuaneLin.Server
 			parameters.Add ("groupid", roomId);
 			parameters.Add ("message", message);
 			
-			string msg = executePostRequest(getURI(getConfig().getGatewayMessageURL()), parameters, email, password);
-			return msg;
+			return executePostRequest(getURI(getConfig().getGatewayMessageURL()), parameters, email, password);
 		}
 
 		public string sendP2PMessage (string email, string password, string recipientEmail, string message)
@@ -29,8 +28,7 @@ namespace QuaneLin.Server
 			parameters.Add ("email", recipientEmail);
 			parameters.Add ("message", message);
 			
-			string msg = executePostRequest(getURI(getConfig().getGatewayP2PMessageURL()), parameters, email, password);
-			return msg;
+			return executePostRequest(getURI(getConfig().getGatewayP2PMessageURL()), parameters, email, password);
 		}
 	}
 }

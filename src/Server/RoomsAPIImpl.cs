@@ -20,8 +20,7 @@ namespace QuaneLin.Server
 			parameters.Add ("name", name);
 			parameters.Add ("emails", emails);
 			
-			string msg = executePostRequest(getURI(getConfig().getGatewayRoomsURL()), parameters, email, password);
-			return msg;
+			return executePostRequest(getURI(getConfig().getGatewayRoomsURL()), parameters, email, password);
 		}
 
 		public String addMember (string email, string password, string groupid, string emails)
@@ -30,8 +29,7 @@ namespace QuaneLin.Server
 			parameters.Add ("groupid", groupid);
 			parameters.Add ("emails", emails);
 			
-			string msg = executePostRequest(getURI(getConfig().getGatewayMembersURL()), parameters, email, password);
-			return msg;
+			return executePostRequest(getURI(getConfig().getGatewayMembersURL()), parameters, email, password);
 		}
 	}
 }

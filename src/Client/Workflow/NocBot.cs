@@ -61,7 +61,7 @@ namespace QuaneLin.Client.Workflow
 		public void onTicketAssign(TorvenorAPI api) {
 			String ticketId = getTicketId(api);
 			JObject ticketData = getTicketData(api, ticketId);
-			ticketData["assignee"] = api.context().currentReply().getField(ASSIGNEE);
+			ticketData[ASSIGNEE] = api.context().currentReply().getField(ASSIGNEE);
 			api.data().addField("ticketdata", ticketId, ticketData.ToString());
 
 			api.perform(api.context().byId(ticketData["tlroom"].ToString()).post(new PrimaryChatlet()
@@ -225,8 +225,7 @@ namespace QuaneLin.Client.Workflow
 		private String getTLRoom(TorvenorAPI api) {
 			try {
 				String partialnoc = api.data().getField("noc1", api.context().currentRoom().getId());
-				String tlroom = api.data().getField("noc2", partialnoc);				
-				return tlroom;
+				return api.data().getField("noc2", partialnoc);
 			} catch(Exception e) {
 				Console.WriteLine (e.Message);
 				return null;
