@@ -233,8 +233,7 @@ namespace QuaneLin.Client
                         // The last sent id is stored so onMsg can tell the echo of this bot's own
                         // post from a real reply.
                         udata.updateLastMsgId(msgid);
-                        string[] r_id = chatl.getAlias();
-                        foreach (String id in r_id)
+                        foreach (String id in chatl.getAlias())
                         {
                             // Each alias maps to the new form id; onMsg uses this to route replies
                             // to OnAlias methods.
@@ -296,7 +295,7 @@ namespace QuaneLin.Client
             String latAction = null;
             String type = null;
             String[] aliases = new String[0];
-            Dictionary<String, MethodInfo> mths = new Dictionary<string, MethodInfo>();
+            Dictionary<String, MethodInfo> aliasMethods = new Dictionary<string, MethodInfo>();
             try
             {
                 // A "senderObj" value replaces "sender", so ContextImpl gets the JSON object and
@@ -326,8 +325,8 @@ namespace QuaneLin.Client
                 }
 
                 type = (content.GetValue("type")).ToString();
-                if (JObject.Parse(contentS)["latestAction"] != null) {
-                    latAction = ((JObject.Parse(contentS)).GetValue("latestAction")).ToString();
+                if (content["latestAction"] != null) {
+                    latAction = content.GetValue("latestAction").ToString();
                 }
             }
             catch (Exception e)
@@ -354,7 +353,7 @@ namespace QuaneLin.Client
             // create a contextual api
             TorvenorAPI ctxApi = new ContextualTorvenorAPI(ctx, this);
 
-            Dictionary<String, MethodInfo> mc = getKeywordMethods(workflow);
+            Dictionary<String, MethodInfo> keywordMethods = getKeywordMethods(workflow);
             ISet<MethodInfo> all = getAllMsgMethods (workflow);
 
             // iteratively run all the specified msg methods
@@ -369,10 +368,10 @@ namespace QuaneLin.Client
                 }
             }
             // Alias handlers are looked up only for form replies ("latestAction" is "reply") or
-            // location forms; otherwise mths stays empty and none run.
+            // location forms; otherwise aliasMethods stays empty and none run.
             if ((latAction != null && latAction.Equals("reply")) || (type != null && type.Equals("locform")))
             {
-                mths = getAliasMethods(workflow);
+                aliasMethods = getAliasMethods(workflow);
             }
             // consider this only if this was not an old event
 
@@ -381,11 +380,11 @@ namespace QuaneLin.Client
             {
                 // A null last id blocks all alias handlers, as does a message whose id equals the
                 // last one this bot sent.
-                if (mths.ContainsKey(s) && last_id != null && !last_id.Equals(msgid))
+                if (aliasMethods.ContainsKey(s) && last_id != null && !last_id.Equals(msgid))
                 {
                     try
                     {
-                        invokeMethod(mths[s], ctxApi);
+                        invokeMethod(aliasMethods[s], ctxApi);
                     }
                     catch (Exception e)
                     {
@@ -395,11 +394,11 @@ namespace QuaneLin.Client
             }
             // The keyword must equal the full message text exactly; case and extra words break the
             // match.
-            if (mc.ContainsKey(contentS))
+            if (keywordMethods.ContainsKey(contentS))
             {
                 try
                 {
-                    invokeMethod(mc[contentS], ctxApi);
+                    invokeMethod(keywordMethods[contentS], ctxApi);
                 }
                 catch (Exception e)
                 {
