@@ -19,8 +19,8 @@ namespace QuaneLin.Client {
         JObject content;
         List<String> registerForReply = new List<String>();
 
-        public BypassChatletCopy(Chatlet dummyOf) {
-            chatlet = JObject.Parse(dummyOf.raw());
+        public BypassChatletCopy(Chatlet original) {
+            chatlet = JObject.Parse(original.raw());
             formid = (String)chatlet["formid"];
             // setQuestion and setQuestionHtml edit the "content" section of this copy's JSON.
             loadSections();
@@ -29,8 +29,8 @@ namespace QuaneLin.Client {
         }
 
 
-        public Chatlet alias (String type) {
-            registerForReply.Add(type);
+        public Chatlet alias (String alias) {
+            registerForReply.Add(alias);
             return this;
         }
 

@@ -164,17 +164,17 @@ namespace QuaneLin.Client
 			return false;
 		}
 
-		private JObject tryGetJson(String lineToWrite){
+		private JObject tryGetJson(String line){
 			// Blank lines separate stream events and carry no JSON.
-			if (lineToWrite == "")
+			if (line == "")
 				return null;
 
 			try{
-				if (lineToWrite.StartsWith ("data:")) {
+				if (line.StartsWith ("data:")) {
 					// Strips the five-character "data:" prefix of a server-sent event line.
-					return JObject.Parse (lineToWrite.Substring (5));
+					return JObject.Parse (line.Substring (5));
 				} else {
-					return JObject.Parse (lineToWrite);
+					return JObject.Parse (line);
 				}
 			}catch(Exception e){
 				Console.WriteLine(e.Message);
@@ -248,10 +248,10 @@ namespace QuaneLin.Client
 
 				//The following logic is meant to fit resilliency, caching and asynchrounious ness
 				while (true){
-					String lineToWrite;
+					String line;
 					try {
-						lineToWrite = reader.ReadLine ();
-						Console.WriteLine (lineToWrite);
+						line = reader.ReadLine ();
+						Console.WriteLine (line);
 					} catch (System.IO.IOException ex) {
 						Console.WriteLine (ex.Message);
 
@@ -259,12 +259,12 @@ namespace QuaneLin.Client
 						return true;
 					}
 
-					if (lineToWrite == null) {
+					if (line == null) {
 						break;
 					}
 
-					//convert lineToWrite into json and process
-					JObject resjson = tryGetJson (lineToWrite);
+					//convert line into json and process
+					JObject resjson = tryGetJson (line);
 
 					//update timestamp
 					tryUpdateTimestamp (resjson);

@@ -19,8 +19,8 @@ namespace QuaneLin.Client
 		#region Coercions
 
 
-		public Chatlet alias(String type){
-			registerForReply.Add (type);
+		public Chatlet alias(String alias){
+			registerForReply.Add (alias);
 			return this;
 		}
 

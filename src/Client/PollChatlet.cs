@@ -111,10 +111,10 @@ namespace QuaneLin.Client
         /// method to register this chatlet for reply purpose. The method would return the callback that would be used to identify the chatlet when a "reply" is made to the form
         /// </summary>
         /// <returns>the keyword that would be used when a reply would be attempted for this chatlet. The reply message content would reflect this keyword</returns>
-        public Chatlet alias(string type)
+        public Chatlet alias(string alias)
         {
             // Duplicates are kept, and the order of calls is preserved.
-            registerForReply.Add(type);
+            registerForReply.Add(alias);
             return this;
         }
 

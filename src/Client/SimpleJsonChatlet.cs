@@ -34,9 +34,9 @@ namespace QuaneLin.Client
 			return this;
 		}
 
-		public Chatlet alias (String type)
+		public Chatlet alias (String alias)
 		{
-			registerForReply.Add (type);
+			registerForReply.Add (alias);
 			return this;
 		}
 

@@ -19,9 +19,9 @@ namespace QuaneLin.Client
 			this.text = text;
 		}
 
-		public Chatlet alias (String type)
+		public Chatlet alias (String alias)
 		{
-			registerForReply.Add (type);
+			registerForReply.Add (alias);
 			return this;
 		}
 
